@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -228,7 +229,16 @@ public class Layers : MonoBehaviour {
 		tabViewController.updateSelected ();
 	}
 
+	/// <summary>
+	/// On phones, shows the interstitial if one has loaded and requests the next.
+	/// </summary>
 	public void ShowInterstitial () {
+		if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
+			if (interstitial != null && interstitial.IsLoaded ()) {
+				interstitial.Show ();
+			}
+			RequestInterstitial ();
+		}
 	}
 
 	private void RequestInterstitial () {
@@ -261,7 +271,18 @@ public class Layers : MonoBehaviour {
 		}
 	}
 
+	/// <summary>
+	/// Shows again the banner that HideBanner hid.
+	/// </summary>
 	public void ShowBanner () {
+		if (useOfflineAds) {
+			float scaleK = canvas.GetComponent<RectTransform> ().localScale.y;
+			offlineAds.ShowBanner ((int)(CalculateBannerHeight () / scaleK), GetAdPosition ());
+		} else if (Application.platform == RuntimePlatform.Android || Application.platform == RuntimePlatform.IPhonePlayer) {
+			if (bannerView != null) {
+				bannerView.Show ();
+			}
+		}
 	}
 
 	public void RequestBanner (AdPosition position) {
@@ -645,11 +666,10 @@ public class Layers : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Written with the current culture's float format; where a comma is the decimal separator, the
-	/// array no longer parses as the same numbers.
+	/// Written with a point as the decimal separator whatever the culture, as JSON numbers are.
 	/// </summary>
 	private string ColorToArray (Color c) {
-		return "[" + c.r + ", " + c.g + ", " + c.b + ", " + c.a + "]";
+		return string.Format (CultureInfo.InvariantCulture, "[{0}, {1}, {2}, {3}]", c.r, c.g, c.b, c.a);
 	}
 
 	public void UpdateProgress (float x) {
@@ -701,6 +721,8 @@ public class Layers : MonoBehaviour {
 	}
 
 	public void StartAds () {
+		RequestBanner (GetAdPosition ());
+		RequestInterstitial ();
 	}
 
 	void LateUpdate () {
