@@ -97,8 +97,9 @@ public class Scene {
 		exporter.SetActive (false);
 		Layers.ProgressBar = Node ("ProgressBar", exporter.transform).gameObject;
 		Layers.ProgressBar.AddComponent<Image> ();
-		labels.Add (Node ("exporting", exporter.transform).gameObject);
-		labels [labels.Count - 1].AddComponent<TextMesh> ();
+		GameObject exporting = Node ("exporting", exporter.transform).gameObject;
+		exporting.AddComponent<TextMesh> ();
+		labels.Add (exporting);
 		GameObject gdprPanel = Node ("GDPRPanel", root.transform).gameObject;
 		gdprPanel.SetActive (false);
 		Label ("gdprtext", gdprPanel.transform);
@@ -124,7 +125,8 @@ public class Scene {
 		MakeButton ("export", menu.transform, Layers.ExportAvatar);
 		MakeButton ("share", menu.transform, Layers.ShareAvatar);
 		// In the slots window, which is open when a reward adds slots to it.
-		Unlocker.MoreSlots = MakeButton ("moreslots", window.transform, Unlocker.OnClick);
+		Unlocker.MoreSlots = MakeButton ("moreslots", window.transform, null);
+		Unlocker.MoreSlots.onClick.AddListener (Unlocker.OnClick);
 		Unlocker.MoreSlotsText = Node ("Text", Unlocker.MoreSlots.transform).gameObject.AddComponent<Text> ();
 		Unlocker.MenuController = Menu;
 		Gdpr.panel = gdprPanel;
