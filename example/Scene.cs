@@ -254,12 +254,7 @@ public class Scene {
 	/// A tap reaches a button that is interactable and has an enabled image on it or under it.
 	/// </summary>
 	private static bool Tappable (Button button) {
-		return button.interactable && Shown (button.gameObject);
-	}
-
-	private static bool Shown (GameObject node) {
-		Image image = node.GetComponent<Image> ();
-		return (image != null && image.enabled) || Active (Children (node)).Any (Shown);
+		return button.interactable && Active (new[] { button.gameObject }).Any (o => o.GetComponent<Image> ()?.enabled == true);
 	}
 
 	/// <summary>
