@@ -89,6 +89,12 @@ public class MenuController : MonoBehaviour {
 					imageTexture.LoadImage (imageData);
 					imageTexture.name = Path.GetFileNameWithoutExtension (previewPath);
 					Sprite sprite = Sprite.Create (imageTexture, new Rect (0, 0, imageTexture.width, imageTexture.height), new Vector2 (0.5f, 0.5f), 100f);
+					// The preview made by the last refresh of this slot is released before it is replaced.
+					Sprite oldSprite = btn.GetComponent<Image> ().sprite;
+					if (oldSprite != null && oldSprite.texture.name == imageTexture.name) {
+						Destroy (oldSprite.texture);
+						Destroy (oldSprite);
+					}
 					btn.GetComponent<Image> ().sprite = sprite;
 				} else {
 					FileInfo info = new FileInfo (path);

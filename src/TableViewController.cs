@@ -124,8 +124,10 @@ public class TableViewController : MonoBehaviour {
                 {
 					cell.Image().enabled = true;
 					cell.Image().sprite = content[currentNumber];
-					// topNum ends as the content index that the next row loaded at the bottom
-					// starts from.
+				}
+				// topNum ends as the content index that the next row loaded at the bottom
+				// starts from, past the end too when there are fewer items than cells.
+				if (currentNumber >= 0) {
 					topNum++;
 				}
 

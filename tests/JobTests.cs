@@ -127,6 +127,10 @@ public class JobTests {
 		Assert.True (File.Exists (e.File ("slot3.avatarPreview")));
 		File.WriteAllText (e.File ("slot5.avatar"), "{}");
 		e.Do ("tap menu", "tap save");
+		Sprite preview = e.Get<Image> ("Slot", 3).sprite;
+		Assert.Equal ("slot3", preview.name);
+		e.Do ("key Escape", "tap save");
+		Assert.True (preview == null);
 		Assert.Equal ("slot3", e.Get<Image> ("Slot", 3).sprite.name);
 		Assert.Equal (string.Empty, e.SlotText (3));
 		Assert.Equal ("Empty", e.SlotText (1));

@@ -162,7 +162,7 @@ namespace SimpleJSON
                 if (result.Length > 3)
                     result += ", ";
                 result += "\n" + s;
-                result += string.Format("\"{0}\": {1}", N.Key, N.Value.ToJSON(prefix + 1));
+                result += string.Format("\"{0}\": {1}", Escape(N.Key), N.Value.ToJSON(prefix + 1));
             }
             result += "\n" + s + "}";
             return result;
