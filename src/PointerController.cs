@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public class PointerController : MonoBehaviour {
-	private RectTransform cashTransform;
+	private RectTransform cachedTransform;
 	private Vector3 oldPosition;
 	private Vector3 newPosition;
 	private float c;
@@ -11,11 +11,11 @@ public class PointerController : MonoBehaviour {
 	/// </summary>
 	private float t= -1;
 	void Awake () {
-		cashTransform = GetComponent<RectTransform> ();
+		cachedTransform = GetComponent<RectTransform> ();
 	}
 	public void MoveTo(float x, float cc){
 		t = 0;
-		oldPosition = cashTransform.anchoredPosition;
+		oldPosition = cachedTransform.anchoredPosition;
 		newPosition = new Vector3(x, 0,0);
 		// A slide lasts cc/22 seconds; for example, cc of 44 gives half a second.
 		c = 22.0f/cc;
@@ -23,7 +23,7 @@ public class PointerController : MonoBehaviour {
 	void Update () {
 		if (t >= 0) {
 			t+=Time.deltaTime;
-			cashTransform.anchoredPosition = Vector3.Lerp (oldPosition, newPosition, t*c);
+			cachedTransform.anchoredPosition = Vector3.Lerp (oldPosition, newPosition, t*c);
 			// Lerp clamps at 1, so the last frame lands on the target before the slide stops.
 			if (t*c > 1) {
 				t = -1;

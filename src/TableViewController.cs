@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System;
 
 /// <summary>
-/// Shows any number of sprites with a fixed pool of cashSize cells. Each time the content scrolls a
+/// Shows any number of sprites with a fixed pool of cacheSize cells. Each time the content scrolls a
 /// full row, the row leaving one edge is moved to the other edge and refilled.
 /// </summary>
 public class TableViewController : MonoBehaviour {
@@ -28,7 +28,7 @@ public class TableViewController : MonoBehaviour {
     private int rowNum = 0;
 	private int topNum = 0;
 	private int bottomNum = 0;
-    private int cashSize = 20;
+    private int cacheSize = 20;
     private int elementsNum;
 	private System.Action<int> clickFunction;
 	private int currentRow = 0;
@@ -55,7 +55,7 @@ public class TableViewController : MonoBehaviour {
 
 	void Start () {
 		// Pool rows; for example, 20 cells at 4 per row gives 5 rows.
-		rowNum = (int) Mathf.Ceil( ((float)cashSize)/((float)tilesNumInRow));
+		rowNum = (int) Mathf.Ceil( ((float)cacheSize)/((float)tilesNumInRow));
         // Numbering starts one row before the first item, so the top pool row is a blank buffer
         // above the visible top.
         int currentNumber = -tilesNumInRow;
@@ -105,7 +105,7 @@ public class TableViewController : MonoBehaviour {
 		bottomNum = -tilesNumInRow;
 		lastPosition = 0;
 		scrollProgress = 0;
-		rowNum = (int) Mathf.Ceil( ((float)cashSize)/((float)tilesNumInRow));
+		rowNum = (int) Mathf.Ceil( ((float)cacheSize)/((float)tilesNumInRow));
 		
 		// Tile width is the row width minus padding at both edges and between tiles. For example,
 		// width 1000, padding 40 and 4 per row gives 1000-200=800, so tiles are 200 and the cell
