@@ -17,7 +17,7 @@ public class TableViewController : MonoBehaviour {
     public RectTransform partsContainerTransform;
 	public ScrollRect scrollRect;
 
-    private System.Func<int, bool> selectedFunction;
+    private Func<int, bool> selectedFunction;
 
 	public float padding = 40.0f;
 	public int tilesNumInRow = 4;
@@ -30,7 +30,7 @@ public class TableViewController : MonoBehaviour {
 	private int bottomNum = 0;
     private int cacheSize = 20;
     private int elementsNum;
-	private System.Action<int> clickFunction;
+	private Action<int> clickFunction;
 	private int currentRow = 0;
 	private float scrollRectHeight;
 	private float moveHeight;
@@ -61,13 +61,13 @@ public class TableViewController : MonoBehaviour {
         int currentNumber = -tilesNumInRow;
         for (int i = 0; i < rowNum; i++) {
 			for (int j = 0; j < tilesNumInRow; j++) {
-                GameObject g1Object = new GameObject();
-                g1Object.name = "Icon";
+                GameObject cellObject = new GameObject();
+                cellObject.name = "Icon";
 
-                GameObject g3Object = new GameObject();
-                g3Object.transform.parent = g1Object.transform;
+                GameObject imageObject = new GameObject();
+                imageObject.transform.parent = cellObject.transform;
 
-                Image image = g3Object.AddComponent<Image>();
+                Image image = imageObject.AddComponent<Image>();
                 image.rectTransform.localScale = new Vector3(1, 1, 1);
                 image.rectTransform.anchorMin = new Vector2(0, 0);
                 image.rectTransform.anchorMax = new Vector2(1, 1);
@@ -75,13 +75,13 @@ public class TableViewController : MonoBehaviour {
 				image.rectTransform.offsetMin = new Vector2(0, 0);
                 image.rectTransform.offsetMax = new Vector2(0, 0);
 
-                Image selecter = g1Object.AddComponent<Image>();
+                Image selecter = cellObject.AddComponent<Image>();
                 selecter.color = new Color(186.0f / 255.0f, 227.0f / 255.0f, 248.0f / 255.0f);
                 selecter.enabled = false;
 
-                Button button = g1Object.AddComponent<Button>();
-                RectTransform rectTransform = g1Object.GetComponent<RectTransform>();
-                TableCell cell = g1Object.AddComponent<TableCell>();
+                Button button = cellObject.AddComponent<Button>();
+                RectTransform rectTransform = cellObject.GetComponent<RectTransform>();
+                TableCell cell = cellObject.AddComponent<TableCell>();
                 // The lambda captures the cell, so a click reports whatever number the cell holds
                 // after recycling.
                 button.onClick.AddListener(() => click(cell));
@@ -117,7 +117,7 @@ public class TableViewController : MonoBehaviour {
 
 		for (int i = 0; i < rowNum; i++) {
 			for (int j = 0; j < tilesNumInRow; j++) {
-                TableCell cell = (TableCell)cachePool[currentNumber + tilesNumInRow];
+                TableCell cell = cachePool[currentNumber + tilesNumInRow];
                 
                 cell.Image().enabled = false;
                 if (currentNumber >= 0 && currentNumber < content.Length)
@@ -185,9 +185,8 @@ public class TableViewController : MonoBehaviour {
 			List < TableCell > subList = cachePool.GetRange(0, tilesNumInRow);
 			cachePool.RemoveRange (0, tilesNumInRow);
 			int j = 0;
-			// The integer division happens before the cast, so n is the whole number of remaining
-			// pool rows.
-			int n = (int) Mathf.Ceil( (float)(cachePool.Count/tilesNumInRow));
+			// Whole pool rows left after the top row is taken out.
+			int n = cachePool.Count / tilesNumInRow;
 
             foreach (TableCell cell in subList) {
                 cell.RectTransform().localPosition = new Vector3(padding + cellSize * (j++), -(moveHeight + n * cellSize), 0);
@@ -224,7 +223,7 @@ public class TableViewController : MonoBehaviour {
 			// Fills that row right to left while bottomNum counts down, so the rightmost cell gets
 			// the highest index.
 			int j = tilesNumInRow-1;
-			int n = (int) Mathf.Ceil( (float)(cachePool.Count/tilesNumInRow));
+			int n = cachePool.Count / tilesNumInRow;
             foreach (TableCell cell in cachePool) {
 				topNum--;
 				bottomNum--;
@@ -252,8 +251,8 @@ public class TableViewController : MonoBehaviour {
 	/**
 	 * Updates selected cells in cachePool 
 	 */
-	private void updateSelected(List < TableCell > selectels) {
-		foreach (TableCell cell in selectels) {
+	private void updateSelected(List < TableCell > cells) {
+		foreach (TableCell cell in cells) {
             // A hidden cell may keep a stale number, so it is never shown as selected.
             if (selectedFunction != null && selectedFunction(cell.GetCurrentNumber()) && cell.Image().enabled)
             {
