@@ -104,13 +104,6 @@ public class Layers : MonoBehaviour {
 	void Start () {
 		tabViewTransform = tabViewController.GetComponent<RectTransform> ();
 		TransformProgressBar = ProgressBar.GetComponent<RectTransform> ();
-		float width = Screen.width;
-		float height = Screen.height;
-		//
-		if (Screen.width > Screen.height) {
-			width = Screen.height;
-			height = Screen.width;
-		}
 		//
 		XmlDocument doc = new XmlDocument ();
 		TextAsset xmlFile = (TextAsset)Resources.Load ("xml/avatar", typeof(TextAsset));
@@ -118,18 +111,18 @@ public class Layers : MonoBehaviour {
 		loadedParts = new List<Layer> ();
 		foreach (XmlNode pack in doc.SelectNodes("parts")) {
 			foreach (XmlNode part in pack.ChildNodes) {
-				Layer prop = ParseLayer (part);
-				layersDictionary.Add (prop.GetTitle (), prop);
+				Layer layer = ParseLayer (part);
+				layersDictionary.Add (layer.GetTitle (), layer);
 				List<Sprite> previews = new List<Sprite> ();
 				// Previews are numbered from 0 with no gaps; the first missing index ends the scan
 				// by pushing i past 400, so at most 400 previews per layer are counted.
 				for (int i = 0; i < 400; i++) {
-					var title = prop.GetTitle ();
+					var title = layer.GetTitle ();
 					Sprite sprite = Resources.Load ("p/" + title + "_" + i, typeof(Sprite)) as Sprite;
 					if (sprite != null) {
 						previews.Add (sprite);
-						prop.AddPart ();
-						previewsDictonary.Add (prop.GetTitle () + "_" + i, sprite);
+						layer.AddPart ();
+						previewsDictonary.Add (layer.GetTitle () + "_" + i, sprite);
 					} else {
 						i = 1000;
 					}
@@ -138,23 +131,23 @@ public class Layers : MonoBehaviour {
 				tabViewController.SetCellClickEvent (new Action<int>(ChangePart));
 				tabViewController.SetSelectedFunction (new Func<int, bool>(IsSelectedPart));
 				//
-				if (prop.Size () > 1 || prop.isNullable ()) {
-					if (prop.GetTitle ().Equals ("background")) {
+				if (layer.Size () > 1 || layer.isNullable ()) {
+					if (layer.GetTitle ().Equals ("background")) {
 						// The background grid gets an extra first cell for picking a photo, so
 						// every grid index there is one higher than the part index (see ChangePart
 						// and IsSelectedPart).
 						previews.Insert (0, MediaIcon);
 					}
-					Tab gridTab = new GridTab (prop.GetTitle (), Resources.Load ("icons/" + prop.GetTitle (), typeof(Sprite)) as Sprite, 
+					Tab gridTab = new GridTab (layer.GetTitle (), Resources.Load ("icons/" + layer.GetTitle (), typeof(Sprite)) as Sprite, 
 						new Action<int> (ChangePart), 
 						new Func<int, bool> (IsSelectedPart), 
 						previews.ToArray ());
 					tabViewController.AddTab (gridTab, new Action<string>(changeLayer));
 				}
-				if (prop.isColorizeManager ()) {
-					Tab paletteTab = new PaletteTab (prop.GetTitle (), 
-						Resources.Load ("icons/" + prop.GetTitle () + "_fill", typeof(Sprite)) as Sprite, 
-						prop, 
+				if (layer.isColorizeManager ()) {
+					Tab paletteTab = new PaletteTab (layer.GetTitle (), 
+						Resources.Load ("icons/" + layer.GetTitle () + "_fill", typeof(Sprite)) as Sprite, 
+						layer, 
 						colorPicker);
 					tabViewController.AddTab (paletteTab, new Action<string>(changeLayer));
 				}
@@ -169,18 +162,18 @@ public class Layers : MonoBehaviour {
 					Layer variant = ParseLayer (v);
 					// Children inherit nullable and multiselect from their parent so each variant
 					// can be turned off on its own.
-					if (prop.isNullable () || prop.isMultiselect ()) {
+					if (layer.isNullable () || layer.isMultiselect ()) {
 						variant.setNullable (true);
 					}
-					if (prop.isMultiselect ()) {
+					if (layer.isMultiselect ()) {
 						variant.setMultiselect (true);
 					}
-					prop.AddChild (variant);
+					layer.AddChild (variant);
 					loadedParts.Add (variant);
 				}
 				//
 				if (!addedChild) {
-					loadedParts.Add (prop);
+					loadedParts.Add (layer);
 				}
 			}
 		}
@@ -190,17 +183,17 @@ public class Layers : MonoBehaviour {
 			return Math.Sign(l1.GetZ ().CompareTo (l2.GetZ ()));
 		});
 		//
-		foreach (Layer prop in loadedParts) {
-			if (prop.GetChildsCount () <= 0) {
-				var partTitle = prop.GetTitle ();
-				GameObject imageContainer = GameObject.Instantiate (containerTemplate) as GameObject;
+		foreach (Layer layer in loadedParts) {
+			if (layer.GetChildsCount () <= 0) {
+				var partTitle = layer.GetTitle ();
+				GameObject imageContainer = GameObject.Instantiate (containerTemplate);
 				imageContainer.name = partTitle;
 				imageContainer.transform.SetParent (transform, false);
-				prop.SetContainer (imageContainer);
+				layer.SetContainer (imageContainer);
 			}
-			if (!prop.isNullable ()) {
+			if (!layer.isNullable ()) {
 				// Layers that cannot be empty must always show something, so they start on part 0.
-				prop.SetPart (0);
+				layer.SetPart (0);
 			}
 		}
 		//
@@ -403,9 +396,9 @@ public class Layers : MonoBehaviour {
 			nullable = true;
 		}
 		//
-		Layer property = new Layer (file, z, tag, multiselect, nullable, colorize, colorizedDefault, spriteTemplate);
-		property.SetColor (Color.white);
-		return property;
+		Layer layer = new Layer (file, z, tag, multiselect, nullable, colorize, colorizedDefault, spriteTemplate);
+		layer.SetColor (Color.white);
+		return layer;
 	}
 
 	public void changeLayer (string layer) {
@@ -454,7 +447,6 @@ public class Layers : MonoBehaviour {
 				} else {
 					l.ChangeVisible (false);
 				}
-				l.Size ();
 			}  else {
 				l.ChangeVisible (true);
 			}
@@ -526,8 +518,8 @@ public class Layers : MonoBehaviour {
 			// next to the save as "<name>_bg.bg" and read back by LoadAvatar.
 			if (l.GetTitle () == "background" && l.GetCurrentParts ().Length > 0 &&
 				l.GetCurrentParts () [0] == int.MinValue && l.GetCustomImage ().texture != null) {
-				string pan = Path.Combine (Application.persistentDataPath, fileToSave + "_bg.bg");
-				TransparencyCapture.SaveTexture (pan, l.GetCustomImage ().texture);
+				string backgroundPath = Path.Combine (Application.persistentDataPath, fileToSave + "_bg.bg");
+				TransparencyCapture.SaveTexture (backgroundPath, l.GetCustomImage ().texture);
 			}
 			Debug.Log (l.GetTitle () + " - " + l.isVisible () + " " + PrintArray (l.GetCurrentParts ()));
 		}
@@ -631,13 +623,13 @@ public class Layers : MonoBehaviour {
 						// A custom background whose image file is missing is skipped, so the layer
 						// keeps what it had.
 						if (part ["title"].Value.Equals ("background") && partVariant.AsInt == int.MinValue) {
-							string pan = Path.Combine (Application.persistentDataPath, file + "_bg.bg");
-							Debug.Log (pan);
-							if (File.Exists (pan)) {
-								byte[] bgdata = File.ReadAllBytes (pan);
+							string backgroundPath = Path.Combine (Application.persistentDataPath, file + "_bg.bg");
+							Debug.Log (backgroundPath);
+							if (File.Exists (backgroundPath)) {
+								byte[] bgdata = File.ReadAllBytes (backgroundPath);
 								Texture2D bgtexture = new Texture2D (2, 2, TextureFormat.RGB24, false);
 								bgtexture.LoadImage (bgdata);
-								bgtexture.name = Path.GetFileNameWithoutExtension (pan);
+								bgtexture.name = Path.GetFileNameWithoutExtension (backgroundPath);
 								layersDictionary [part ["title"]].SetCustomImage (bgtexture);
 							}
 						} else {
