@@ -148,8 +148,7 @@ public class SlotsUnlocker : MonoBehaviour {
 
     int UnixTime()
     {
-        DateTime epoch = new System.DateTime(1970, 1, 1, 0, 0, 0, System.DateTimeKind.Utc);
-        int timestamp = (int)(System.DateTime.UtcNow - epoch).TotalSeconds;
-        return timestamp;
+        DateTime epoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+        return (int)(DateTime.UtcNow - epoch).TotalSeconds;
     }
 }
